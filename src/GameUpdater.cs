@@ -13,8 +13,8 @@ public class GameUpdater : MonoBehaviour
 {
     #region Variables
 
-    private string repoURL = "https://updates.example/ARK/main/version.json";
-    private string baseFileURL = "https://updates.example/ARK/main/";
+    [SerializeField] private string repoURL = "https://updates.example/ARK/main/version.json";
+    [SerializeField] private string baseFileURL = "https://updates.example/ARK/main/";
     private string gameFolder;  // Defined in Start()
 
     #endregion
