@@ -66,7 +66,7 @@ public class GameUpdater : MonoBehaviour
 
             Dictionary<string, string> remoteFiles = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonResponse);
             Dictionary<string, string> localFiles = GetLocalHashes();
-            List<string> filesToUpdate = new List<string>();
+            Dictionary<string, string> filesToUpdate = new Dictionary<string, string>();
 
             foreach (var file in remoteFiles)
             {
@@ -75,7 +75,7 @@ public class GameUpdater : MonoBehaviour
 
                 if (!localFiles.ContainsKey(filePath) || localFiles[filePath] != file.Value)
                 {
-                    filesToUpdate.Add(filePath);
+                    filesToUpdate[filePath] = file.Value;
                 }
             }
 
@@ -83,7 +83,7 @@ public class GameUpdater : MonoBehaviour
             {
                 Debug.Log($"Updating {filesToUpdate.Count} files...");
 
-                foreach (string file in filesToUpdate)
+                foreach (string file in filesToUpdate.Keys)
                 {
                     string fileURL = baseFileURL + file;
                     string savePath = Path.Combine(gameFolder, file);
@@ -95,7 +95,7 @@ public class GameUpdater : MonoBehaviour
                     }
 
                     // Pornim descărcarea pentru fiecare fișier
-                    StartCoroutine(DownloadFile(fileURL, savePath, remoteFiles[file]));
+                    StartCoroutine(DownloadFile(fileURL, savePath, filesToUpdate[file]));
                 }
             }
             else

@@ -83,7 +83,7 @@ public class GameUpdaterTests : IDisposable
         PutManifest(new Dictionary<string, string>
         {
             ["readme.txt"] = Put("readme.txt", "hello"),
-            ["Data/level1.bin"] = Put("Data/level1.bin", "level one"),
+            ["Data\\level1.bin"] = Put("Data/level1.bin", "level one"),
         });
         Run();
         Assert.Equal("hello", File.ReadAllText(Path.Combine(game, "readme.txt")));
