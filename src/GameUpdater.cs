@@ -189,6 +189,14 @@ public class GameUpdater : MonoBehaviour
             }
         }
 
+        // Verificăm hash-ul fișierului descărcat
+        if (ComputeFileHash(filePath) != expectedHash)
+        {
+            Debug.LogError("Hash mismatch, deleting: " + filePath);
+            File.Delete(filePath);
+            yield break;
+        }
+
         Debug.Log("Download successful: " + filePath);
         yield return null;
     }
